@@ -24,9 +24,12 @@ static class Program
             lines.TryTake(out string line);
             bool typing = line != null && line.StartsWith("ip ");
             scene.Frame(typing ? null : line, typing ? line.Substring(3) : null);
-            string pose = $"cube position {scene.cube.transform.position} rotation {scene.cube.transform.rotation}";
-            if (frame % 60 == 0 && pose != shown)
-                Console.WriteLine(shown = pose);
+            if (frame % 60 == 0)
+            {
+                string pose = $"cube position {scene.cube.transform.position} rotation {scene.cube.transform.rotation}";
+                if (pose != shown)
+                    Console.WriteLine(shown = pose);
+            }
             Thread.Sleep(16);
         }
         scene.Quit();
