@@ -76,7 +76,7 @@ public class ListenerTests : IDisposable
         {
             Send(client, "0 0 1 0 0 10\n");
             Until(() => Near(0f, 1.6f, 1f));
-            Send(client, "7 7 7\n\n");
+            Send(client, "7 7 7\n\n0 0 1 0 0 x\n");
             if (script == "MyTcpListener")
                 Until(() => Math.Abs(Turn()) < 0.01);
             Send(client, "0 0 1 0 0 0\n");
@@ -115,7 +115,9 @@ public class ListenerTests : IDisposable
     {
         scene = new Scene(script);
         Connect().Close();
+        scene.Frame(clicked: "Restart");
         scene.Frame(clicked: "Stop");
+        Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 9999));
         scene.Frame(typed: "127.0.0.2");
         scene.Frame(clicked: "Restart");
         using (var client = Connect("127.0.0.2"))
@@ -134,5 +136,18 @@ public class ListenerTests : IDisposable
         var listener = new TcpListener(IPAddress.Loopback, 9999);
         listener.Start();
         listener.Stop();
+
+        scene = new Scene(script);
+        using (var client = Connect())
+        {
+            Send(client, "1 0 0 0 0 0\n");
+            Until(() => Near(1f, 1.6f, 0f));
+            scene.Quit();
+            var watch = Stopwatch.StartNew(); // the listener ends once its aborted read returns
+            while (watch.ElapsedMilliseconds < 5000)
+                try { new TcpClient("127.0.0.1", 9999).Close(); Thread.Sleep(20); }
+                catch (SocketException) { return; }
+            Assert.Fail("still listening after quit");
+        }
     }
 }

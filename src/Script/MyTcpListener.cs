@@ -86,7 +86,7 @@ public class MyTcpListener : MonoBehaviour
                         {
                             char[] delimiterChars = { ' ', ',', ':', '\t' };
                             string[] res = msg.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                            if (res.Length == inputsNum)
+                            if (res.Length == inputsNum && res.All(s => float.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out _)))
                             {
                                 float x = float.Parse(res[0], CultureInfo.InvariantCulture.NumberFormat);
                                 float y = float.Parse(res[1], CultureInfo.InvariantCulture.NumberFormat);
@@ -137,7 +137,7 @@ public class MyTcpListener : MonoBehaviour
             mThread.Abort();
             tcp_Listener.Stop();
         }
-        if (GUI.Button(new Rect(10, 75, 100, 30), "Restart"))
+        if (GUI.Button(new Rect(10, 75, 100, 30), "Restart") && !mThread.IsAlive)
         {
             mRunning = true;
             ThreadStart ts = new ThreadStart(SayHello);
@@ -151,5 +151,6 @@ public class MyTcpListener : MonoBehaviour
     {
         stopListening();
         mThread.Join(500);
+        mThread.Abort();
     }
 }

@@ -84,7 +84,7 @@ public class MyTcpListenerOld : MonoBehaviour
                         {
                             char[] delimiterChars = { ' ', ',', ':', '\t' };
                             string[] res = msg.Split(delimiterChars, StringSplitOptions.RemoveEmptyEntries);
-                            if (res.Length == inputsNum)
+                            if (res.Length == inputsNum && res.All(s => float.TryParse(s, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture.NumberFormat, out _)))
                             {
                                 float x = float.Parse(res[0], CultureInfo.InvariantCulture.NumberFormat);
                                 float y = float.Parse(res[1], CultureInfo.InvariantCulture.NumberFormat);
@@ -135,7 +135,7 @@ public class MyTcpListenerOld : MonoBehaviour
             mThread.Abort();
             tcp_Listener.Stop();
         }
-        if (GUI.Button(new Rect(10, 75, 100, 30), "Restart"))
+        if (GUI.Button(new Rect(10, 75, 100, 30), "Restart") && !mThread.IsAlive)
         {
             mRunning = true;
             ThreadStart ts = new ThreadStart(SayHello);
@@ -149,5 +149,6 @@ public class MyTcpListenerOld : MonoBehaviour
     {
         stopListening();
         mThread.Join(500);
+        mThread.Abort();
     }
 }
