@@ -26,7 +26,7 @@ public class MyTcpListener : MonoBehaviour
         offset = cube.transform.position; 
 
         mRunning=true;
-        ThreadStart ts = new ThreadStart(SayHello);
+        ThreadStart ts = new ThreadStart(Listen);
         mThread = new Thread(ts);
         mThread.Start();
         print("Thread done...");
@@ -44,7 +44,7 @@ public class MyTcpListener : MonoBehaviour
         cube.transform.Rotate(offsetR);
     }
 
-    void SayHello()
+    void Listen()
     {
         try
         {
@@ -140,7 +140,7 @@ public class MyTcpListener : MonoBehaviour
         if (GUI.Button(new Rect(10, 75, 100, 30), "Restart") && !mThread.IsAlive)
         {
             mRunning = true;
-            ThreadStart ts = new ThreadStart(SayHello);
+            ThreadStart ts = new ThreadStart(Listen);
             mThread = new Thread(ts);
             mThread.Start();
             print("Thread restarts...");
