@@ -26,8 +26,7 @@ public class MyTcpListener : MonoBehaviour
         offset = cube.transform.position; 
 
         mRunning=true;
-        ThreadStart ts = new ThreadStart(Listen);
-        mThread = new Thread(ts);
+        mThread = new Thread(Listen);
         mThread.Start();
         print("Thread done...");
     }
@@ -140,8 +139,7 @@ public class MyTcpListener : MonoBehaviour
         if (GUI.Button(new Rect(10, 75, 100, 30), "Restart") && !mThread.IsAlive)
         {
             mRunning = true;
-            ThreadStart ts = new ThreadStart(Listen);
-            mThread = new Thread(ts);
+            mThread = new Thread(Listen);
             mThread.Start();
             print("Thread restarts...");
         }

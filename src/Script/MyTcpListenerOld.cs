@@ -26,8 +26,7 @@ public class MyTcpListenerOld : MonoBehaviour
         offset = cube.transform.position; 
 
         mRunning=true;
-        ThreadStart ts = new ThreadStart(Listen);
-        mThread = new Thread(ts);
+        mThread = new Thread(Listen);
         mThread.Start();
         print("Thread done...");
     }
@@ -138,8 +137,7 @@ public class MyTcpListenerOld : MonoBehaviour
         if (GUI.Button(new Rect(10, 75, 100, 30), "Restart") && !mThread.IsAlive)
         {
             mRunning = true;
-            ThreadStart ts = new ThreadStart(Listen);
-            mThread = new Thread(ts);
+            mThread = new Thread(Listen);
             mThread.Start();
             print("Thread restarts...");
         }
