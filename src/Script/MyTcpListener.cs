@@ -106,7 +106,7 @@ public class MyTcpListener : MonoBehaviour
                 }
             }
         }
-        catch (ThreadAbortException err)
+        catch (ThreadAbortException)
         {
             print("exception");
         }

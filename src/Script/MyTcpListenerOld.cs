@@ -104,7 +104,7 @@ public class MyTcpListenerOld : MonoBehaviour
                 }
             }
         }
-        catch (ThreadAbortException err)
+        catch (ThreadAbortException)
         {
             print("exception");
         }
